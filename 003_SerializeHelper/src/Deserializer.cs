@@ -54,8 +54,8 @@ namespace SerializeHelper
 				var obj = defaultValue;
 				if (specificFilename == null)
 					specificFilename = typeof(T).Name + ".xml";
-				var fileNamePathCombined = path + "\\" + specificFilename;
-				if (File.Exists(path + "\\" + specificFilename))
+				var fileNamePathCombined = Path.Combine(path, specificFilename);
+				if (File.Exists(fileNamePathCombined))
 				{
 					var fsXml = new FileStream(fileNamePathCombined, FileMode.Open, FileAccess.Read, FileShare.Read);
 					if (!string.IsNullOrWhiteSpace(specificNode))
@@ -127,8 +127,8 @@ namespace SerializeHelper
 			try
 			{
 				if (specificFilename == null) specificFilename = typeof(T).Name + ".json";
-				var pathFile = path + "\\" + specificFilename;
-				if (File.Exists(path + "\\" + specificFilename))
+				var pathFile = Path.Combine(path, specificFilename);
+				if (File.Exists(pathFile))
 				{
 					var jr = new JsonReader(File.ReadAllBytes(pathFile));
 					T obj = JsonSerializer.Deserialize<T>(ref jr);
@@ -170,8 +170,8 @@ namespace SerializeHelper
 			{
 				returnParameter = new SerializeHelperReturnParameter(true);
 				if (specificFilename == null) specificFilename = typeof(T).Name + ".bin";
-				var pathFile = path + "\\" + specificFilename;
-				if (File.Exists(path + "\\" + specificFilename))
+				var pathFile = Path.Combine(path, specificFilename);
+				if (File.Exists(pathFile))
 				{
 					using (var memorystream = File.Open(pathFile, FileMode.Open, FileAccess.Read, FileShare.Read))
 					{
