@@ -47,14 +47,15 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
 
         /// <summary>
         /// A new list is built on every access, so lookups by Enum always see the same four
-        /// entries, matched by their Enum value rather than by their position.
+        /// entries, matched by their Enum value rather than by their position; each name is paired
+        /// with its own DiscSubTests value.
         /// </summary>
         public List<TestDescription> SubTests => new List<TestDescription>()
         {
-            new TestDescription("Large File Write Test", (int)DiscSubTests.LargeFileRead, Guid.Parse("59A1DF1E-0D0E-4A1E-A3EE-2717F2CBE266")),
-            new TestDescription("Large File Read Test", (int)DiscSubTests.LargeFileWrite, Guid.Parse("2D6DAF40-E3C7-475F-8C7D-0E0934018326")),
+            new TestDescription("Large File Write Test", (int)DiscSubTests.LargeFileWrite, Guid.Parse("59A1DF1E-0D0E-4A1E-A3EE-2717F2CBE266")),
+            new TestDescription("Large File Read Test", (int)DiscSubTests.LargeFileRead, Guid.Parse("2D6DAF40-E3C7-475F-8C7D-0E0934018326")),
             new TestDescription("Small File Read Test", (int)DiscSubTests.SmallFileRead, Guid.Parse("64D6AF91-D323-4FC7-862D-B757B8BF259C")),
-            new TestDescription("Small File Read Test", (int)DiscSubTests.SmallFileWrite, Guid.Parse("DF1E5B67-CC04-42D2-89AE-BDADE5956E00")),
+            new TestDescription("Small File Write Test", (int)DiscSubTests.SmallFileWrite, Guid.Parse("DF1E5B67-CC04-42D2-89AE-BDADE5956E00")),
         };
 
         /// <summary>
