@@ -35,7 +35,9 @@ namespace Tests
             }
         }
 
-        private static string StubsFolder
+        private static string StubsFolder => Path.Combine(RepositoryFolder, "stubs");
+
+        public static string RepositoryFolder
         {
             get
             {
@@ -45,7 +47,7 @@ namespace Tests
                     folder = folder.Parent;
                 }
 
-                return Path.Combine(folder.FullName, "stubs");
+                return folder.FullName;
             }
         }
     }

@@ -44,8 +44,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark
                     try
                     {
                         var t = bm?.ExecuteTest(testSettings);
-                        // A test that returns null still adds a null entry, and the later filter
-                        // on OperationResult would then throw.
+                        // Every test returns a result, also after a failed SQL step, so the later
+                        // filter on OperationResult sees no null entry.
                         benchmarkResult.TestResult.Add(t);
                     }
                     catch (Exception ex)

@@ -61,8 +61,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
         };
 
         /// <summary>
-        /// Returns a result with no timings when no connection is set, and a null result whenever a
-        /// step fails after CleanupAndReturn.
+        /// Returns a result with no timings when no connection is set, and the result of
+        /// CleanupAndReturn, carrying the step's failed OperationResult, whenever a step fails.
         /// </summary>
         public TestResult ExecuteTest(TestSettings testSettings)
         {
@@ -296,7 +296,7 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
 
         /// <summary>
         /// Tries to drop the temp table, closes the connection and logs the failure; the returned
-        /// result is always null.
+        /// result carries the failed OperationResult, so the run reports the error.
         /// </summary>
         private TestResult CleanupAndReturn(OperationResult operationResult, SqlConnection sqlConnection, Action<LogEntry> log)
         {
@@ -306,7 +306,7 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             sqlConnection.Close();
             log?.Invoke(new LogEntry(LogEntry.LogType.ERROR, operationResult.ToString()));
 
-            return null;
+            return new TestResult() { OperationName = Name, GroupName = Name, OperationResult = operationResult };
         }
 
         private OperationResult CreateTempTable(TestSettings testSettings, SqlConnection sqlConnection, Action<LogEntry> log)
