@@ -103,9 +103,10 @@ namespace Cryptor
             {
                 using (var cryptoStream = new CryptoStream(memoryStream, customEncryption ?? _provider.CreateEncryptor(), CryptoStreamMode.Write))
                 {
-                    cryptoStream.Write(bytesToEncrypt, 0, bytesToEncrypt.Length);
+                    var bytes = useCompression ? bytesToEncrypt.Compress() : bytesToEncrypt;
+                    cryptoStream.Write(bytes, 0, bytes.Length);
                 }
-                return useCompression ? memoryStream.ToArray().Compress() : memoryStream.ToArray();
+                return memoryStream.ToArray();
             }
         }
 
