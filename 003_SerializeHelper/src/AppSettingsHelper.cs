@@ -128,7 +128,8 @@ namespace SerializeHelper
             // Copy old config file for backup
             try
             {
-                if (File.Exists(_filename))
+                var settingsFile = Path.Combine(_settingsPath, _filename);
+                if (File.Exists(settingsFile))
                 {
                     // A null NumberOfSettingsBackups skips the backup copy here, as does
                     // BackupSettingsType.None.
@@ -150,7 +151,7 @@ namespace SerializeHelper
 
                             // The copy is made before the new settings are written, so it always
                             // holds the previous contents.
-                            File.Copy(_filename, p);
+                            File.Copy(settingsFile, p);
 
                             // Pruning runs before the list is reloaded, so SettingsBackupFiles
                             // shows only the files left on disk.
@@ -188,7 +189,7 @@ namespace SerializeHelper
                     case SettingsFileType.Binary:
                         SerializeHelperReturnParameter returnValue1;
 
-                        returnValue1 = new Serializer().SaveObjectToXml(settings, _settingsPath, _filename);
+                        returnValue1 = new Serializer().SaveObjectToBinary(settings, _settingsPath, _filename);
 
                         if (!returnValue1.Successful)
                         {
@@ -247,7 +248,7 @@ namespace SerializeHelper
                         case SettingsFileType.Binary:
                             SerializeHelperReturnParameter returnValue1;
 
-                            returnValue1 = new Serializer().SaveObjectToXml(settings, Path.GetDirectoryName(path), Path.GetFileName(path));
+                            returnValue1 = new Serializer().SaveObjectToBinary(settings, Path.GetDirectoryName(path), Path.GetFileName(path));
 
                             if (!returnValue1.Successful)
                             {
