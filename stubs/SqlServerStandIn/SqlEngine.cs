@@ -148,17 +148,18 @@ namespace SqlServerStandIn
                     Expect("*");
                     Expect("FROM");
                     var selectFrom = GetTable(Next());
-                    var rows = selectFrom.Rows;
+                    IEnumerable<object[]> rows = selectFrom.Rows;
                     if (Accept("WHERE"))
                     {
                         var column = GetColumn(selectFrom.Columns, Next());
                         Expect("=");
                         var value = Convert(column, ReadValue());
                         var index = selectFrom.Columns.IndexOf(column);
-                        rows = rows.Where(x => value is string text ? string.Equals(text, x[index] as string, StringComparison.OrdinalIgnoreCase) : Equals(value, x[index])).ToList();
+                        rows = rows.Where(x => value is string text ? string.Equals(text, x[index] as string, StringComparison.OrdinalIgnoreCase) : Equals(value, x[index]));
                     }
 
-                    return new StatementResult { RowCount = rows.Count, Columns = selectFrom.Columns, Rows = rows.ToList() };
+                    var selected = rows.ToList();
+                    return new StatementResult { RowCount = selected.Count, Columns = selectFrom.Columns, Rows = selected };
 
                 default:
                     throw new SqlError(102, $"Incorrect syntax near '{keyword}'.");
