@@ -163,7 +163,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// int as INTN; nvarchar(n) with a two-byte length; nvarchar(MAX) as PLP in one chunk.
+        /// int as INTN; nvarchar(n) with a two-byte length; nvarchar(MAX) as PLP, in chunks that each
+        /// fit in their packet.
         /// </summary>
         public void Row(List<Column> columns, object[] row)
         {
