@@ -49,9 +49,9 @@ namespace SqlServerStandIn
                 {
                     client = _listener.AcceptTcpClient();
                 }
-                catch (SocketException)
+                catch (Exception ex) when (ex is SocketException || ex is InvalidOperationException)
                 {
-                    // The listener was stopped.
+                    // The listener was stopped, while waiting (SocketException) or before the call (InvalidOperationException).
                     return;
                 }
 
