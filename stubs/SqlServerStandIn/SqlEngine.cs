@@ -100,15 +100,9 @@ namespace SqlServerStandIn
                         throw new SqlError(2714, $"There is already an object named '{name}' in the database.");
                     }
 
-                    var columns = new List<Column>();
                     Expect("(");
-                    do
-                    {
-                        columns.Add(ReadColumn(columns.Count + 1));
-                    }
-                    while (Accept(","));
-                    Expect(")");
-                    _tables[name] = (columns, new List<object[]>());
+                    var number = 0;
+                    _tables[name] = (ReadList(() => ReadColumn(++number)), new List<object[]>());
                     return new StatementResult();
 
                 case "DELETE":
