@@ -73,7 +73,7 @@ namespace Cryptor
             var plainTextBytes = new byte[cipherTextBytes.Length];
 
             //counting the bytes to be decrypted
-            var decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+            var decryptedByteCount = cryptoStream.ReadAtLeast(plainTextBytes, plainTextBytes.Length, false);
 
             //close memory stream
             memoryStream.Close();
