@@ -42,6 +42,7 @@ namespace Tests
             AssertValue(new Deserializer().OpenFromXmlString<Sample>(File.ReadAllText(file), out ret));
             AssertValue(new Deserializer().OpenFromXmlByteArray<Sample>(File.ReadAllBytes(file), out ret));
             Assert.True(ret.Successful);
+            AssertValue(new Deserializer().OpenFromXmlByteArray<Sample>(Encoding.UTF8.GetPreamble().Concat(File.ReadAllBytes(file)).ToArray(), out ret));
 
             File.WriteAllText(Path.Combine(folder, "update.config"), "<Update><Other /><Sample><Name>Übersicht</Name><Count>42</Count><Tags><string>a</string><string>b</string></Tags></Sample></Update>");
             AssertValue(new Deserializer().OpenFromXml<Sample>(folder, out ret, null, "update.config", false, "Sample"));
@@ -109,7 +110,9 @@ namespace Tests
             File.WriteAllText(file, "<sample><COUNT>42</COUNT><Etiketten><string>a</string><string>b</string></Etiketten><name>Übersicht</name></sample>");
             var options = new GenericDeserializeOptions { PropertyMappings = { { "Tags", "etiketten" } } };
 
-            AssertValue(Deserializer.OpenObjectFromXmlGeneric<Sample>(file, out var ret, options));
+            SerializeHelperReturnParameter ret;
+            using (File.OpenRead(file))
+                AssertValue(Deserializer.OpenObjectFromXmlGeneric<Sample>(file, out ret, options));
             Assert.True(ret.Successful);
             Assert.Empty(Deserializer.OpenObjectFromXmlGeneric<Sample>(file, out ret).Tags);
 

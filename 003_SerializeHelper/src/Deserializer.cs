@@ -57,7 +57,7 @@ namespace SerializeHelper
 				var fileNamePathCombined = Path.Combine(path, specificFilename);
 				if (File.Exists(fileNamePathCombined))
 				{
-					var fsXml = new FileStream(fileNamePathCombined, FileMode.Open, FileAccess.Read, FileShare.Read);
+					using var fsXml = new FileStream(fileNamePathCombined, FileMode.Open, FileAccess.Read, FileShare.Read);
 					if (!string.IsNullOrWhiteSpace(specificNode))
 					{
 						var xml = new XmlDocument();
@@ -247,7 +247,7 @@ namespace SerializeHelper
 			catch (Exception e)
 			{
 				returnParameter = new SerializeHelperReturnParameter(false, e.Message, e);
-				return default(T);
+				return defaultValue;
 			}
 		}
 
@@ -348,7 +348,7 @@ namespace SerializeHelper
 			}
 			try
 			{
-				var xmlString = Encoding.Default.GetString(xmlByteArray);
+				var xmlString = new StreamReader(new MemoryStream(xmlByteArray)).ReadToEnd();
 				var obj = defaultValue;
 				using (TextReader fsXml = new StringReader(xmlString))
 				{
@@ -398,7 +398,7 @@ namespace SerializeHelper
 				returnParameter = new SerializeHelperReturnParameter(false, new FileNotFoundException().Message);
 				return defaultValue;
 			}
-			using (var fs = File.Open(path, FileMode.Open))
+			using (var fs = File.OpenRead(path))
 			{
 				return OpenObjectFromXmlStreamGeneric<T>(fs, out returnParameter, options, defaultValue);
 			}
@@ -508,7 +508,7 @@ namespace SerializeHelper
 				returnParameter = new SerializeHelperReturnParameter(false, new FileNotFoundException().ToString());
 				return defaultValue;
 			}
-			using (var fs = File.Open(path, FileMode.Open))
+			using (var fs = File.OpenRead(path))
 			{
 				return OpenListFromXmlStreamGeneric<T>(fs, out returnParameter, options, defaultValue);
 			}
