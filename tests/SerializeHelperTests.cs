@@ -159,6 +159,10 @@ namespace Tests
 
             Assert.Equal(new[] { "save 2", "save 3" }, helper.SettingsBackupFiles.Select(x => helper.LoadSettings(x).Name).OrderBy(x => x));
             Assert.Equal(2, Directory.GetFiles(folder, "app-Backup-*.bak").Length);
+
+            helper.NumberOfSettingsBackups = null;
+            helper.SaveSettings(new Sample { Name = "save 5" });
+            Assert.Equal(3, helper.SettingsBackupFiles.Count);
         }
 
         [Theory]
@@ -179,6 +183,16 @@ namespace Tests
             });
             AssertValue(helper.ImportSettings(x => new ImportSettingsReturnParamters { Success = true, FileName = exportFile }));
             Assert.True(imported);
+
+            var calls = new List<string>();
+            helper.ExportSuccess = () => calls.Add("success");
+            helper.ExportFailed = x => calls.Add("failed");
+            helper.ExportSettings(Value, x =>
+            {
+                x.FileName = Path.Combine(exportFile, "mine.bak");
+                return true;
+            });
+            Assert.Equal(new[] { "failed" }, calls);
         }
 
         [Fact]

@@ -131,9 +131,9 @@ namespace SerializeHelper
                 var settingsFile = Path.Combine(_settingsPath, _filename);
                 if (File.Exists(settingsFile))
                 {
-                    // A null NumberOfSettingsBackups skips the backup copy here, as does
-                    // BackupSettingsType.None.
-                    if (NumberOfSettingsBackups != null && _backupSettingsType != BackupSettingsType.None)
+                    // BackupSettingsType.None skips the backup copy here; a null
+                    // NumberOfSettingsBackups keeps every backup.
+                    if (_backupSettingsType != BackupSettingsType.None)
                     {
                         // The dated name sets how often a new backup appears. With the same day or
                         // week, the name repeats.
@@ -242,6 +242,7 @@ namespace SerializeHelper
                             if (!returnValue.Successful)
                             {
                                 ExportFailed?.Invoke(returnValue.Exception);
+                                return;
                             }
                             break;
 
@@ -253,6 +254,7 @@ namespace SerializeHelper
                             if (!returnValue1.Successful)
                             {
                                 ExportFailed?.Invoke(returnValue1.Exception);
+                                return;
                             }
                             break;
                     }
@@ -261,7 +263,7 @@ namespace SerializeHelper
                 }
                 catch (Exception ex)
                 {
-                    SaveSettingsFailed?.Invoke(ex);
+                    ExportFailed?.Invoke(ex);
                 }
             }
         }
@@ -382,17 +384,17 @@ namespace SerializeHelper
                     return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMdd}.bak");
 
                 case BackupSettingsType.Weekly:
-                    // The year and the week number are joined without padding, so week 7 gives
-                    // yyyy7 and week 17 gives yyyy17.
-                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyy}{GetWeekOfYear(DateTime.Now)}.bak");
+                    // The year the week belongs to and the week number are joined without
+                    // padding, so week 7 gives yyyy7 and week 17 gives yyyy17.
+                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{ISOWeek.GetYear(DateTime.Now)}{GetWeekOfYear(DateTime.Now)}.bak");
 
                 case BackupSettingsType.EverySave:
                     // A second-level timestamp, so two saves within the same second share one
                     // backup name and the second is not copied.
-                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMddhhmmss}.bak");
+                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMddHHmmss}.bak");
 
                 default:
-                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMddhhmmss}.bak");
+                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMddHHmmss}.bak");
             }
         }
 
@@ -445,9 +447,7 @@ namespace SerializeHelper
             // and we always get those right
             DayOfWeek day = CultureInfo.InvariantCulture.Calendar.GetDayOfWeek(time);
             // Monday to Wednesday are moved forward three days into Thursday to Saturday of the
-            // same Monday-based week, which GetWeekOfYear numbers consistently. The calendar year
-            // in the backup name is not shifted, so early January can pair a new year with week 52
-            // or 53.
+            // same Monday-based week, which GetWeekOfYear numbers consistently.
             if (day >= DayOfWeek.Monday && day <= DayOfWeek.Wednesday)
             {
                 time = time.AddDays(3);
