@@ -244,6 +244,7 @@ namespace Tests
 
             Assert.Equal(3, new[] { before, changedContent, renamed }.Distinct().Count());
             Assert.Equal(string.Empty, "".CalculateMD5FromString());
+            Assert.Equal("d41d8cd98f00b204e9800998ecf8427e", HashingHelper.CalculateMD5ForFolder(folder, "*.none"));
         }
     }
 }

@@ -43,11 +43,11 @@ namespace SerializeHelper
 				return null;
 			var files = Directory.GetFiles(path, searchPattern, SearchOption.AllDirectories)
 				.OrderBy(p => p).ToList();
-			var md5 = MD5.Create();
+			using var md5 = MD5.Create();
 			for (var i = 0; i < files.Count; i++)
 			{
 				var file = files[i];
-				var relativePath = file.Substring(path.Length + 1); //Exkl. Beginnendem '\'
+				var relativePath = Path.GetRelativePath(path, file); //Exkl. Beginnendem '\'
 				var pathBytes = Encoding.UTF8.GetBytes(relativePath.ToLower());
 				md5.TransformBlock(pathBytes, 0, pathBytes.Length, pathBytes, 0); //Konvertiert Pfad in eigenen Hash, der in Gesamthash mit einbegriffen wird
 				var contentBytes = File.ReadAllBytes(file);
@@ -56,6 +56,8 @@ namespace SerializeHelper
 				else
 					md5.TransformBlock(contentBytes, 0, contentBytes.Length, contentBytes, 0);
 			}
+			if (files.Count == 0)
+				md5.TransformFinalBlock(new byte[0], 0, 0); //Ohne Dateien wird der Hash des leeren Inhalts zurückgegeben
 			return BitConverter.ToString(md5.Hash).Replace("-", "").ToLower();
 		}
 
