@@ -27,14 +27,14 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
         public string Name => "CPU Performance Test";
 
         /// <summary>
-        /// Built anew on every access; the sub-test methods look entries up by Enum, so the values
-        /// 0, 1 and 2 must stay unique.
+        /// Built anew on every access; the sub-test methods look entries up by Enum, so each
+        /// CpuSubTests value must stay unique.
         /// </summary>
         public List<TestDescription> SubTests => new List<TestDescription>()
         {
-            new TestDescription("Boolean Operation Test", 0, Guid.Parse("98D906B8-A367-4117-8775-9AEB63F61F90")),
-            new TestDescription("List Operation Test", 1, Guid.Parse("2B0C02A6-8F87-458D-AF71-D9A6BB2BA618")),
-            new TestDescription("Tree Structure Operation Test", 2, Guid.Parse("41149B06-2D2C-4F93-9BA7-8F667FD1B56F"))
+            new TestDescription("Boolean Operation Test", (int)CpuSubTests.BooleanOperationsTest, Guid.Parse("98D906B8-A367-4117-8775-9AEB63F61F90")),
+            new TestDescription("List Operation Test", (int)CpuSubTests.ListOperationsTest, Guid.Parse("2B0C02A6-8F87-458D-AF71-D9A6BB2BA618")),
+            new TestDescription("Tree Structure Operation Test", (int)CpuSubTests.TreestructureOperationsTest, Guid.Parse("41149B06-2D2C-4F93-9BA7-8F667FD1B56F"))
         };
 
         public TestResult ExecuteTest(TestSettings testSettings)
@@ -59,7 +59,7 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
 
         private void ListTest(TestResult testResult, Action<LogEntry> log)
         {
-            var singleThread = SubTests.First(x => x.Enum == 1);
+            var subTest = SubTests.First(x => x.Enum == (int)CpuSubTests.ListOperationsTest);
             var sw = Stopwatch.StartNew();
             var random = new Random();
             sw.Reset();
@@ -107,8 +107,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             sw.Stop();
             testResult.TestResults.Add(new TestResult
             {
-                ID = singleThread.ID,
-                SubTestDescription = singleThread,
+                ID = subTest.ID,
+                SubTestDescription = subTest,
                 OperationName = $"{_iterationsLinkedList:N0} List Operations Single Thread",
                 GroupName = Name,
                 Duration = sw.Elapsed
@@ -166,8 +166,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             sw.Stop();
             testResult.TestResults.Add(new TestResult
             {
-                ID = singleThread.ID,
-                SubTestDescription = singleThread,
+                ID = subTest.ID,
+                SubTestDescription = subTest,
                 OperationName = $"{_iterationsLinkedList:N0} List Operations Multi Thread",
                 GroupName = Name,
                 Duration = sw.Elapsed
@@ -176,7 +176,7 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
 
         private void BooleanTest(TestResult testResult, Action<LogEntry> log)
         {
-            var singleThread = SubTests.First(x => x.Enum == 0);
+            var subTest = SubTests.First(x => x.Enum == (int)CpuSubTests.BooleanOperationsTest);
             log?.Invoke(new LogEntry(LogEntry.LogType.Trace, $"Starting Bool Operations Test in Single Thread"));
 
             var sw = Stopwatch.StartNew();
@@ -196,8 +196,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             sw.Stop();
             testResult.TestResults.Add(new TestResult
             {
-                ID = singleThread.ID,
-                SubTestDescription = singleThread,
+                ID = subTest.ID,
+                SubTestDescription = subTest,
                 OperationName = $"{_booleanTests:N0} Boolean Operations Single Thread",
                 GroupName = Name,
                 Duration = sw.Elapsed
@@ -232,8 +232,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             sw.Stop();
             testResult.TestResults.Add(new TestResult
             {
-                ID = singleThread.ID,
-                SubTestDescription = singleThread,
+                ID = subTest.ID,
+                SubTestDescription = subTest,
                 OperationName = $"{_booleanTests:N0} Boolean Operations Multi Thread",
                 GroupName = Name,
                 Duration = sw.Elapsed
@@ -242,7 +242,7 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
 
         private void TreeStructureTest(TestResult testResult, Action<LogEntry> log)
         {
-            var singleThread = SubTests.First(x => x.Enum == 2);
+            var subTest = SubTests.First(x => x.Enum == (int)CpuSubTests.TreestructureOperationsTest);
             var sw = Stopwatch.StartNew();
             sw.Start();
             var random = new Random();
@@ -286,8 +286,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             sw.Stop();
             testResult.TestResults.Add(new TestResult
             {
-                ID = singleThread.ID,
-                SubTestDescription = singleThread,
+                ID = subTest.ID,
+                SubTestDescription = subTest,
                 OperationName = $"{_treeOperations:N0} Tree Structure Operations Single Thread",
                 GroupName = Name,
                 Duration = sw.Elapsed
@@ -348,8 +348,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             GC.Collect();
             testResult.TestResults.Add(new TestResult
             {
-                ID = singleThread.ID,
-                SubTestDescription = singleThread,
+                ID = subTest.ID,
+                SubTestDescription = subTest,
                 OperationName = $"{_treeOperations:N0} Tree Structure Operations Multi Thread",
                 GroupName = Name,
                 Duration = sw.Elapsed
