@@ -30,7 +30,7 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
         /// Sizes are in MB; WriteFile writes 128 blocks of 8 KB per MB, so 250 gives 250 * 128 *
         /// 8192 = 262,144,000 bytes.
         /// </summary>
-        private int _lageFileSizeInMb = 250;
+        private int _largeFileSizeInMb = 250;
         private int _smallFilesCount = 250;
         private int _smallFileSizeInMb = 1;
         private TestSettings _testSettings;
@@ -95,42 +95,42 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             var test = SubTests.First(x => x.Enum == (int)DiscSubTests.LargeFileWrite);
             log?.Invoke(new LogEntry(LogEntry.LogType.INFO, "Starting to Write Large File to Disc"));
 
-            Stopwatch writeTestStopWatch = Stopwatch.StartNew();
+            Stopwatch stopWatch = Stopwatch.StartNew();
 
             // CustomDiscTestPath wins when set; otherwise the default temporary folder from
             // TestSettings is used.
             var filePath = Path.Combine(_testSettings.CustomDiscTestPath ?? _testSettings.TemporaryPath, "LargeFileTest.dat");
 
-            WriteFile(filePath, _lageFileSizeInMb);
+            WriteFile(filePath, _largeFileSizeInMb);
 
-            writeTestStopWatch.Stop();
+            stopWatch.Stop();
             testResult.TestResults.Add(new TestResult()
             {
                 ID = test.ID,
                 SubTestDescription = test,
-                OperationName = $"Writing Lage File ({_lageFileSizeInMb:N0}MB) To Disc",
+                OperationName = $"Writing Lage File ({_largeFileSizeInMb:N0}MB) To Disc",
                 GroupName = Name,
-                Duration = writeTestStopWatch.Elapsed
+                Duration = stopWatch.Elapsed
             });
             // Reset before reuse so the read timing starts from zero rather than adding to the
             // write time.
-            writeTestStopWatch.Reset();
+            stopWatch.Reset();
 
-            writeTestStopWatch.Start();
+            stopWatch.Start();
             log?.Invoke(new LogEntry(LogEntry.LogType.INFO, "Starting to Read Large File from Disc"));
             test = SubTests.First(x => x.Enum == (int)DiscSubTests.LargeFileRead);
             ReadFile(filePath);
 
-            writeTestStopWatch.Stop();
+            stopWatch.Stop();
             testResult.TestResults.Add(new TestResult()
             {
                 ID = test.ID,
                 SubTestDescription = test,
-                OperationName = $"Reading Lage File ({_lageFileSizeInMb:N0}MB) From Disc",
+                OperationName = $"Reading Lage File ({_largeFileSizeInMb:N0}MB) From Disc",
                 GroupName = Name,
-                Duration = writeTestStopWatch.Elapsed
+                Duration = stopWatch.Elapsed
             });
-            writeTestStopWatch.Reset();
+            stopWatch.Reset();
 
             // Deletion happens after both stopwatches have stopped, so cleanup time is not part of
             // either sub-result.
@@ -200,11 +200,11 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
         /// Reads character by character through a StreamReader until the end of the stream; a
         /// missing path is silently skipped, so it adds no time.
         /// </summary>
-        private static void ReadFile(string largeFilePath)
+        private static void ReadFile(string filePath)
         {
-            if (File.Exists(largeFilePath))
+            if (File.Exists(filePath))
             {
-                StreamReader sr = new StreamReader(largeFilePath);
+                StreamReader sr = new StreamReader(filePath);
 
                 while (!sr.EndOfStream)
                 {
@@ -219,16 +219,16 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
         /// Any existing file at the path is deleted first, so the timing always measures a fresh
         /// file rather than an overwrite.
         /// </summary>
-        private void WriteFile(string largeFilePath, int lageFileSizeInMb)
+        private void WriteFile(string filePath, int fileSizeInMb)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(largeFilePath)))
+            if (!Directory.Exists(Path.GetDirectoryName(filePath)))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(largeFilePath));
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             }
 
-            if (File.Exists(largeFilePath))
+            if (File.Exists(filePath))
             {
-                File.Delete(largeFilePath);
+                File.Delete(filePath);
             }
 
             byte[] randomData = new byte[8192]; // Create a byte array of 8KB size.
@@ -236,10 +236,10 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
 
             // The random bytes are produced inside the timed loop, so generating the data counts
             // towards the measured write time.
-            using (FileStream fs = File.OpenWrite(largeFilePath))
+            using (FileStream fs = File.OpenWrite(filePath))
             {
                 // Multiplying by 128 turns MB into 8 KB blocks: 1 MB = 128 * 8192 bytes.
-                for (int i = 0; i < lageFileSizeInMb * 128; i++)
+                for (int i = 0; i < fileSizeInMb * 128; i++)
                 {
                     random.NextBytes(randomData); // Fill the byte array with random values
                     fs.Write(randomData, 0, randomData.Length); // Write the random byte array to the binary file
