@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices.ComTypes;
 using Microsoft.Data.SqlClient;
 
 namespace ZENSANIA.SystemInfoAndBenchmark.Tests
@@ -129,7 +127,7 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
             testResult.OperationName = Name;
             testResult.Duration = stopWatch.Elapsed;
             sqlConnection.Close();
-            System.GC.Collect(); //force clean up of sql pools
+            GC.Collect(); //force clean up of sql pools
             return testResult;
         }
 
@@ -313,8 +311,8 @@ namespace ZENSANIA.SystemInfoAndBenchmark.Tests
         {
             // Drops any leftover table first so a repeated run on the same session starts from the
             // same schema.
-            var script = ($"DROP TABLE IF EXISTS {_tempTableName} " +
-                $"\r\nCREATE TABLE {_tempTableName}(ID int , Data nvarchar(MAX))");
+            var script = $"DROP TABLE IF EXISTS {_tempTableName} " +
+                $"\r\nCREATE TABLE {_tempTableName}(ID int , Data nvarchar(MAX))";
             return ExecuteSqlQuery(sqlConnection, script, "Creating Temp Table");
         }
 
