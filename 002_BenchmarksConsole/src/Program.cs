@@ -30,8 +30,8 @@ namespace BenchmarksConsole {
             // The callbacks run during this call, so _startupArgs and _stop are set before the
             // check below.
             Parser.Default.ParseArguments<StartupArgsSettings>(args)
-                .WithParsed(PaseArguments)
-                .WithNotParsed(PasingArgsError);
+                .WithParsed(ParseArguments)
+                .WithNotParsed(ParsingArgsError);
 
             // Set when tests were only listed or when argument parsing reported errors; no test
             // runs then.
@@ -54,7 +54,7 @@ namespace BenchmarksConsole {
                 SqlConnection = sqlConnectionFavourite
             };
 
-            settings.CustomDiscTestPath = _startupArgs.CustomDiscTestpath?.Replace("\"", string.Empty);
+            settings.CustomDiscTestPath = _startupArgs.CustomDiscTestPath?.Replace("\"", string.Empty);
             ExecutionSelection executionSelection = new ExecutionSelection
             {
                 SelectedTestNames = _startupArgs?.TestsToExecute?.ToList()
@@ -93,7 +93,7 @@ namespace BenchmarksConsole {
             }
         }
 
-        private static void PaseArguments(StartupArgsSettings o) {
+        private static void ParseArguments(StartupArgsSettings o) {
             _startupArgs = o;
             // Listing replaces a run: the tests are printed and Main returns before executing any.
             if (o.ListPossibleTests) {
@@ -106,7 +106,7 @@ namespace BenchmarksConsole {
 
         #endregion
 
-        private static void PasingArgsError(IEnumerable<Error> obj) {
+        private static void ParsingArgsError(IEnumerable<Error> obj) {
             var errors = obj.ToList();
             if ( errors.Any(x => x.Tag != ErrorType.HelpRequestedError || x.Tag != ErrorType.HelpVerbRequestedError) ) {
                 _stop = true;

@@ -28,6 +28,6 @@ namespace BenchmarksConsole.Model {
         /// Any double quotes in this value are removed before it is used.
         /// </summary>
         [Option('d', "DiscTestPath", Required = false, HelpText = "Execute disc Test on custom path")]
-        public string CustomDiscTestpath { get; set; }
+        public string CustomDiscTestPath { get; set; }
     }
 }
