@@ -77,7 +77,7 @@ namespace SerializeHelper
         /// <returns></returns>
         public T LoadSettings(SettingsBackupFile backupFile = null)
         {
-            T federacioniSettings = null;
+            T settings = null;
 
             switch (_settingsFileType)
             {
@@ -87,7 +87,7 @@ namespace SerializeHelper
                     // A backup file, when given, replaces both the folder and the file name;
                     // otherwise the main settings file is read. DefaultSettings is handed to the
                     // deserializer along with the path.
-                    federacioniSettings = new Deserializer().OpenFromXml<T>(backupFile?.SettingsFilePath ?? _settingsPath, out returnValue, DefaultSettings, backupFile?.SettingsFileName ?? _filename);
+                    settings = new Deserializer().OpenFromXml<T>(backupFile?.SettingsFilePath ?? _settingsPath, out returnValue, DefaultSettings, backupFile?.SettingsFileName ?? _filename);
 
                     if (!returnValue.Successful)
                     {
@@ -102,7 +102,7 @@ namespace SerializeHelper
                 case SettingsFileType.Binary:
 
                     SerializeHelperReturnParameter returnValue1;
-                    federacioniSettings = new Deserializer().OpenFromBinary<T>(backupFile?.SettingsFilePath ?? _settingsPath, out returnValue1, DefaultSettings, backupFile?.SettingsFileName ?? _filename);
+                    settings = new Deserializer().OpenFromBinary<T>(backupFile?.SettingsFilePath ?? _settingsPath, out returnValue1, DefaultSettings, backupFile?.SettingsFileName ?? _filename);
 
                     if (!returnValue1.Successful)
                     {
@@ -116,7 +116,7 @@ namespace SerializeHelper
 
             }
 
-            return federacioniSettings;
+            return settings;
         }
 
         /// <summary>
@@ -374,27 +374,27 @@ namespace SerializeHelper
 
         private string CreateDatedFile(string name, BackupSettingsType backupSettingsType)
         {
-            var nameWithoutExtenation = Path.GetFileNameWithoutExtension(name);
+            var nameWithoutExtension = Path.GetFileNameWithoutExtension(name);
 
             switch (backupSettingsType)
             {
                 case BackupSettingsType.Daily:
                     // One backup name per calendar day: for example, Settings.config gives
                     // Settings-Backup-yyyyMMdd.bak.
-                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMdd}.bak");
+                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtension}-Backup-{DateTime.Now:yyyyMMdd}.bak");
 
                 case BackupSettingsType.Weekly:
                     // The year the week belongs to and the week number are joined without
                     // padding, so week 7 gives yyyy7 and week 17 gives yyyy17.
-                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{ISOWeek.GetYear(DateTime.Now)}{GetWeekOfYear(DateTime.Now)}.bak");
+                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtension}-Backup-{ISOWeek.GetYear(DateTime.Now)}{GetWeekOfYear(DateTime.Now)}.bak");
 
                 case BackupSettingsType.EverySave:
                     // A second-level timestamp, so two saves within the same second share one
                     // backup name and the second is not copied.
-                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMddHHmmss}.bak");
+                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtension}-Backup-{DateTime.Now:yyyyMMddHHmmss}.bak");
 
                 default:
-                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtenation}-Backup-{DateTime.Now:yyyyMMddHHmmss}.bak");
+                    return Path.Combine(_backupSettingsPath, $"{nameWithoutExtension}-Backup-{DateTime.Now:yyyyMMddHHmmss}.bak");
             }
         }
 

@@ -173,19 +173,19 @@ namespace SerializeHelper
 				var pathFile = Path.Combine(path, specificFilename);
 				if (File.Exists(pathFile))
 				{
-					using (var memorystream = File.Open(pathFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+					using (var fileStream = File.Open(pathFile, FileMode.Open, FileAccess.Read, FileShare.Read))
 					{
 						switch (method)
 						{
 							case BinarySerializationMethod.BianryFormatter:
 								var bf = new BinaryFormatter();
-								return (T)bf.Deserialize(memorystream);
+								return (T)bf.Deserialize(fileStream);
 							case BinarySerializationMethod.Salar:
 								var bos = new BoisSerializer();
-								return bos.Deserialize<T>(memorystream);
+								return bos.Deserialize<T>(fileStream);
 							case BinarySerializationMethod.SalarWithCompression:
 								var boslz = new BoisLz4Serializer();
-								return boslz.Unpickle<T>(memorystream);
+								return boslz.Unpickle<T>(fileStream);
 							default:
 								returnParameter = new SerializeHelperReturnParameter(false, "Unknown serialization method");
 								return defaultValue;
@@ -453,8 +453,8 @@ namespace SerializeHelper
 					foreach (var propertyInfo in properties)
 					{
 						var mapping = options.PropertyMappings.FirstOrDefault(m => m.Key.ToLower() == propertyInfo.Name.ToLower());
-						var multipleTagNames = !string.IsNullOrWhiteSpace(mapping.Value) ? mapping.Value : propertyInfo.Name;
-						if (x.Name.LocalName.ToLower() == multipleTagNames.ToLower())
+						var tagName = !string.IsNullOrWhiteSpace(mapping.Value) ? mapping.Value : propertyInfo.Name;
+						if (x.Name.LocalName.ToLower() == tagName.ToLower())
 						{
 							try
 							{
