@@ -51,9 +51,7 @@ namespace Cryptor
                     }
                 }
 
-                var bytesToReturn = memoryStream.ToArray();
-
-                return bytesToReturn;
+                return memoryStream.ToArray();
             }
         }
 

@@ -61,13 +61,13 @@ namespace Cryptor
             var symmetricKey = new Rfc2898DeriveBytes(string.IsNullOrWhiteSpace(password) ? PasswordHash : password, Encoding.ASCII.GetBytes(string.IsNullOrWhiteSpace(salt) ? SaltKey : salt)).GetBytes(32);
 
             // Declare decryptor from the key we just derived.
-            var encryptor = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.None }.CreateDecryptor(symmetricKey, Encoding.ASCII.GetBytes(string.IsNullOrWhiteSpace(viKey) ? VIKey : viKey));
+            var decryptor = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.None }.CreateDecryptor(symmetricKey, Encoding.ASCII.GetBytes(string.IsNullOrWhiteSpace(viKey) ? VIKey : viKey));
 
             //memory stream for decryption
             var memoryStream = new MemoryStream(cipherTextBytes);
 
             //setting crypto stream
-            var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Read);
+            var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 
             //setting the correct lenth of bytes to be decrypted
             var plainTextBytes = new byte[cipherTextBytes.Length];
